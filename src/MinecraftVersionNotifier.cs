@@ -104,9 +104,10 @@ namespace Minecraft_Version_Notifier
                     }
                     else
                     {
-                        // A key that exists without this value returns "" instead of the default,
-                        // so the next comparison sees a change and alerts.
-                        return "";
+                        // A key that exists without this value gets the default stored and
+                        // returned, as a missing key does, so the first check stays silent.
+                        SetRegistryKey(RegistryPath, RegistryKeyName, DefaultValue);
+                        return DefaultValue;
                     }
                 }
                 else
@@ -212,7 +213,7 @@ namespace Minecraft_Version_Notifier
         private string DownloadVersionsManifest()
         {
             //Create the HTTP request for the versions manifest file
-            var versionsManifestURL = "https://launchermeta.mojang.com/mc/game/version_manifest_v2.json";
+            var versionsManifestURL = Environment.GetEnvironmentVariable("VERSIONS_MANIFEST_URL") ?? "https://launchermeta.mojang.com/mc/game/version_manifest_v2.json";
             // Overwrites the process-wide protocol setting before each request. The cast is needed
             // because SecurityProtocolType in .NET 4.5 has no Tls12 name in every build, so the
             // value is borrowed from SslProtocols.
