@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Minecraft_Version_Notifier;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
