@@ -98,6 +98,7 @@ namespace Minecraft_Version_Notifier
                     // A value stored as a non-string type makes this cast throw, and the catch
                     // returns "", which differs from any real version.
                     string getStr = (string)rkSubKey.GetValue(RegistryKeyName);
+                    rkSubKey.Close();
                     if(getStr != null)
                     {
                         return (string)getStr;
@@ -116,6 +117,7 @@ namespace Minecraft_Version_Notifier
                     // read-only, so writing requires this call.
                     rkSubKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryPath);
                     rkSubKey.SetValue(RegistryKeyName, DefaultValue, Microsoft.Win32.RegistryValueKind.String);
+                    rkSubKey.Close();
                     return DefaultValue;
                 }
             }
@@ -137,6 +139,7 @@ namespace Minecraft_Version_Notifier
                 if (rkSubKey != null)
                 {
                     rkSubKey.SetValue(RegistryKeyName, RegistryKeyValue, Microsoft.Win32.RegistryValueKind.String);
+                    rkSubKey.Close();
                 }
             }
             catch
@@ -156,6 +159,11 @@ namespace Minecraft_Version_Notifier
             // identifiers keep their previous values, so no false alert is raised.
             versionManifestJSON = DownloadVersionsManifest();
             CheckVersions(versionManifestJSON);
+            // No manifest has been read since start, so there is nothing to compare or store.
+            if(latestReleaseIdentifier == "")
+            {
+                return;
+            }
             
             //Load current versions from registry
             string currentRelease = GetRegistryKey("Software\\NorbeFen\\MinecraftVersionNotifier", "Release", latestReleaseIdentifier);
@@ -249,10 +257,12 @@ namespace Minecraft_Version_Notifier
                         //Client threw an exception
                     }
 
+                    versionsManifestResponse.Close();
                     return result;
                 }
                 else
                 {
+                    versionsManifestResponse.Close();
                     return "";
                 }
                 

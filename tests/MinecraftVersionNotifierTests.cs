@@ -133,6 +133,7 @@ namespace Minecraft_Version_Notifier.Tests
             notifier.CheckForUpdates(false);
             listener.Stop();
             notifier.CheckForUpdates(false);
+            new MinecraftVersionNotifier();
             Assert.Empty(Alerts());
             Assert.Equal("1.0", Stored("Release"));
             Assert.Equal("24w01a", Stored("Snapshot"));
