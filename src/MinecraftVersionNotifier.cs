@@ -43,7 +43,7 @@ namespace Minecraft_Version_Notifier
 
             //Configure the notification area icon and associate the context menu with it
             notifyIcon = new NotifyIcon();
-            notifyIcon.Text = ("Minecraft Version Notifier");
+            notifyIcon.Text = "Minecraft Version Notifier";
             notifyIcon.Icon = Properties.Resources.creeperhead16;
             notifyIcon.Visible = true;
             notifyIcon.ContextMenu = contextMenu;
@@ -101,7 +101,7 @@ namespace Minecraft_Version_Notifier
                     rkSubKey.Close();
                     if(getStr != null)
                     {
-                        return (string)getStr;
+                        return getStr;
                     }
                     else
                     {
@@ -200,7 +200,6 @@ namespace Minecraft_Version_Notifier
             {
                 //Show no updates available
                 ShowAlert("message", "No new versions of Minecraft detected", "Latest is still release " + latestReleaseIdentifier + " and snapshot " + latestSnapshotIdentifier);
-                NoNewVersionsAvailable = true;
             }
         }
 
@@ -222,10 +221,10 @@ namespace Minecraft_Version_Notifier
         {
             //Create the HTTP request for the versions manifest file
             var versionsManifestURL = Environment.GetEnvironmentVariable("VERSIONS_MANIFEST_URL") ?? "https://launchermeta.mojang.com/mc/game/version_manifest_v2.json";
-            // Overwrites the process-wide protocol setting before each request. The cast is needed
-            // because SecurityProtocolType in .NET 4.5 has no Tls12 name in every build, so the
-            // value is borrowed from SslProtocols.
-            ServicePointManager.SecurityProtocol = (SecurityProtocolType)(Tls12);
+            // Overwrites the process-wide protocol setting before each request. The Tls12 constant
+            // borrows its value from SslProtocols because SecurityProtocolType in .NET 4.5 has no
+            // Tls12 name in every build.
+            ServicePointManager.SecurityProtocol = Tls12;
             var versionsManifestUri = new Uri(versionsManifestURL);
             WebRequest versionsManifestRequest = WebRequest.Create(versionsManifestUri);
 
